@@ -2,7 +2,7 @@ namespace RingLight.ViewModels;
 
 public enum ThemeChoice
 {
-    Auto = 0,
+    System = 0,
     Dark = 1,
     Light = 2,
 }

@@ -205,7 +205,7 @@ public sealed class AppLicence
             using var cryptography = registry.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography");
             machineCode = cryptography?.GetValue("MachineGuid") as string;
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or System.Security.SecurityException) { }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or System.Security.SecurityException or PlatformNotSupportedException) { }
         var source = "ringlight:" + (machineCode ?? Environment.MachineName);
         return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(source)).AsSpan(0, 16)).ToLowerInvariant();
     }
