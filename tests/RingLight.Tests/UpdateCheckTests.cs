@@ -23,18 +23,6 @@ public class UpdateCheckTests
     }
 
     [Fact]
-    public async Task TheSameVersionIsTheLatest()
-    {
-        await using var site = StandInSites.Start("http://127.0.0.1:0", UpdateCheck.Running, _folder);
-        var updates = new UpdateCheck(() => true, site.Urls.First() + "/ringlight/version.json");
-
-        await updates.CheckAsync(false);
-
-        Assert.Equal(UpdateCheck.Status.Latest, updates.State);
-        Assert.NotNull(updates.CheckedAt);
-    }
-
-    [Fact]
     public async Task AnUnreachableFeedIsUnknown()
     {
         var updates = new UpdateCheck(() => true, "http://127.0.0.1:9/ringlight/version.json");
@@ -60,6 +48,7 @@ public class UpdateCheckTests
 
         await updates.CheckAsync(true);
         Assert.Equal(UpdateCheck.Status.Latest, updates.State);
+        Assert.NotNull(updates.CheckedAt);
 
         on = true;
         seen.Clear();
