@@ -204,8 +204,8 @@ namespace RingLight
             if (_ringLightVm != null && _ringLightVm.PersistRing)
             {
                 Settings.Default.LastMainWindowState = (int)WindowState;
-                Settings.Default.LastMainWindowTop = Top;
-                Settings.Default.LastMainWindowLeft = Left;
+                Settings.Default.LastMainWindowTop = RestoreBounds.Top;
+                Settings.Default.LastMainWindowLeft = RestoreBounds.Left;
 
                 Settings.Default.LastRing = JsonSerializer.Serialize(_ringLightVm.RingLight);
                 Settings.Default.IsDarkThemeOverride = _ringLightVm.IsDarkOverride;
@@ -255,10 +255,10 @@ namespace RingLight
         private void mainWindow_Activated(object sender, EventArgs e)
         {
             Window mainWin = Application.Current.MainWindow;
-            mainWin.Topmost = true;
-            mainWin.Topmost = false;
             Topmost = false;
             Topmost = true;
+            mainWin.Topmost = false;
+            mainWin.Topmost = true;
         }
 
         private void mainWindow_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)

@@ -247,6 +247,7 @@ namespace RingLight
                 !Keyboard.IsKeyDown(System.Windows.Input.Key.F5) &&
                 !Keyboard.IsKeyDown(System.Windows.Input.Key.F6))
             {
+                _mainWindow.Owner = App.Current.MainWindow;
                 _mainWindow.WindowStartupLocation = WindowStartupLocation.Manual;
                 _mainWindow.Left = (double)Properties.Settings.Default["LastMainWindowLeft"];
                 _mainWindow.Top = (double)Properties.Settings.Default["LastMainWindowTop"];
