@@ -51,8 +51,8 @@ namespace RingLight
 
             _ringLightVm.SetDesktop(virtualScreen, dpi);
 
-            Left = (double)virtualScreen.X / dpi.DpiScaleX;
-            Top = (double)virtualScreen.Y / dpi.DpiScaleY;
+            Left = virtualScreen.X / dpi.DpiScaleX;
+            Top = virtualScreen.Y / dpi.DpiScaleY;
 
             Width = _ringLightVm.ScreenWidth;
             Height = _ringLightVm.ScreenHeight;
@@ -75,8 +75,6 @@ namespace RingLight
             }
 
             mode = 1;
-
-            Thumb thumb = (Thumb)sender;
         }
 
         private void MoveThumb_DragDelta(object sender, DragDeltaEventArgs e)
@@ -97,8 +95,6 @@ namespace RingLight
 
         private void MoveThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
-            Thumb thumb = (Thumb)sender;
-
             mode = 0;
 
             _ringLightVm?.UpdateCurrentScreen();
@@ -151,8 +147,6 @@ namespace RingLight
             }
 
             mode = 2;
-
-            Thumb thumb = (Thumb)sender;
         }
 
         private void ResizeThumb_DragDelta(object sender, DragDeltaEventArgs e)
@@ -163,32 +157,30 @@ namespace RingLight
             }
 
             var thumb = (Thumb)sender;
-            FrameworkElement usc = (FrameworkElement)thumb;
-            System.Diagnostics.Debug.Print(usc.Tag.ToString());
-            Point thumbLocation = new(e.HorizontalChange, e.VerticalChange);
-            var ringLight = (Models.IMove)((FrameworkElement)sender).DataContext;
+            System.Diagnostics.Debug.Print(thumb.Tag.ToString());
+            var ringLight = (Models.IMove)thumb.DataContext;
 
             if (ringLight != null)
             {
-                if (usc.Tag.ToString() == "Left")
+                if (thumb.Tag.ToString() == "Left")
                 {
                     ringLight.W -= e.HorizontalChange;
                     ringLight.X += e.HorizontalChange;
                 }
-                else if (usc.Tag.ToString() == "Right")
+                else if (thumb.Tag.ToString() == "Right")
                 {
                     ringLight.W += e.HorizontalChange;
                 }
-                else if (usc.Tag.ToString() == "Top")
+                else if (thumb.Tag.ToString() == "Top")
                 {
                     ringLight.H -= e.VerticalChange;
                     ringLight.Y += e.VerticalChange;
                 }
-                else if (usc.Tag.ToString() == "Bottom")
+                else if (thumb.Tag.ToString() == "Bottom")
                 {
                     ringLight.H += e.VerticalChange;
                 }
-                else if (usc.Tag.ToString() == "SizeNW")
+                else if (thumb.Tag.ToString() == "SizeNW")
                 {
                     ringLight.W -= e.HorizontalChange;
                     ringLight.X += e.HorizontalChange;
@@ -196,20 +188,20 @@ namespace RingLight
                     ringLight.H -= e.VerticalChange;
                     ringLight.Y += e.VerticalChange;
                 }
-                else if (usc.Tag.ToString() == "SizeSE")
+                else if (thumb.Tag.ToString() == "SizeSE")
                 {
                     ringLight.W += e.HorizontalChange;
 
                     ringLight.H += e.VerticalChange;
                 }
-                else if (usc.Tag.ToString() == "SizeSW")
+                else if (thumb.Tag.ToString() == "SizeSW")
                 {
                     ringLight.W -= e.HorizontalChange;
                     ringLight.X += e.HorizontalChange;
 
                     ringLight.H += e.VerticalChange;
                 }
-                else if (usc.Tag.ToString() == "SizeNE")
+                else if (thumb.Tag.ToString() == "SizeNE")
                 {
                     ringLight.W += e.HorizontalChange;
 
@@ -255,8 +247,7 @@ namespace RingLight
             }
             else
             {
-                var currentWindow = App.Current.MainWindow;
-                _mainWindow.Owner = currentWindow;
+                _mainWindow.Owner = App.Current.MainWindow;
                 var workingArea = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
                 var dpi = _ringLightVm.Dpi;
                 _mainWindow.WindowStartupLocation = WindowStartupLocation.Manual;
