@@ -233,21 +233,21 @@ namespace RingLight.ViewModels
 
         
 
-        internal void ApplyPreset(PresetType bright)
+        internal void ApplyPreset(PresetType preset)
         {
-            switch (bright)
+            switch (preset)
             {
                 case PresetType.Cool:
-                    RingLight.FillColor = (WinColor)CoolColor;
+                    RingLight.FillColor = CoolColor;
                     break;
                 case PresetType.Amber:
-                    RingLight.FillColor = (WinColor)AmberColor;
+                    RingLight.FillColor = AmberColor;
                     break;
                 case PresetType.Warm:
-                    RingLight.FillColor = (WinColor)WarmColor;
+                    RingLight.FillColor = WarmColor;
                     break;
                 case PresetType.Bright:
-                    RingLight.FillColor = (WinColor)BrightColor;
+                    RingLight.FillColor = BrightColor;
                     break;
                 default:
                     break;
