@@ -63,18 +63,18 @@ namespace RingLight
             string looked = u.CheckedAt is { } at ? $" Checked at {at:t}." : "";
             var (text, color, textColor, tip) = u.State switch
             {
-                UpdateCheck.Status.Available => ($"Update available", "RlAccentText", "RlAccentText",
+                UpdateCheck.Status.Available => ("Update available", "RlAccentText", "RlAccentText",
                     $"RingLight v{u.Newest} is out; this is {here}. Click to open the download page. " +
-                    $"Installing it keeps your settings and your license."),
-                UpdateCheck.Status.Latest => ($"{here}", "RlGood", "RlMuted",
+                    "Installing it keeps your settings and your license."),
+                UpdateCheck.Status.Latest => (here, "RlGood", "RlMuted",
                     $"RingLight {here} is the newest version.{looked} Click to check again."),
-                UpdateCheck.Status.Checking => ($"{here}", "RlMuted", "RlMuted",
+                UpdateCheck.Status.Checking => (here, "RlMuted", "RlMuted",
                     "Asking product.example whether there's a newer version..."),
-                UpdateCheck.Status.NotYet => ($"{here}", "RlMuted", "RlMuted",
+                UpdateCheck.Status.NotYet => (here, "RlMuted", "RlMuted",
                     "RingLight " + here + ". It will look for a newer version in a moment. Click to check now."),
-                UpdateCheck.Status.Unknown => ($"{here}", "RlMuted", "RlMuted",
+                UpdateCheck.Status.Unknown => (here, "RlMuted", "RlMuted",
                     $"RingLight {here}. Couldn't check for a newer version: {u.Problem}.{looked} Click to try again."),
-                _ => ($"{here}", "RlMuted", "RlMuted",
+                _ => (here, "RlMuted", "RlMuted",
                     "RingLight " + here + ". Checking for updates is off (Settings tab). Click to check once now."),
             };
             UpdateText.Text = text;
@@ -210,14 +210,10 @@ namespace RingLight
                 Settings.Default.LastRing = JsonSerializer.Serialize(_ringLightVm.RingLight);
                 Settings.Default.IsDarkThemeOverride = _ringLightVm.IsDarkOverride;
                 Settings.Default.IsLightThemeOverride = _ringLightVm.IsLightOverride;
-                string cool_col = $"#{_ringLightVm.CoolColor.A:X2}{_ringLightVm.CoolColor.R:X2}{_ringLightVm.CoolColor.G:X2}{_ringLightVm.CoolColor.B:X2}";
-                string bright_col = $"#{_ringLightVm.BrightColor.A:X2}{_ringLightVm.BrightColor.R:X2}{_ringLightVm.BrightColor.G:X2}{_ringLightVm.BrightColor.B:X2}";
-                string amber_col = $"#{_ringLightVm.AmberColor.A:X2}{_ringLightVm.AmberColor.R:X2}{_ringLightVm.AmberColor.G:X2}{_ringLightVm.AmberColor.B:X2}";
-                string warm_col = $"#{_ringLightVm.WarmColor.A:X2}{_ringLightVm.WarmColor.R:X2}{_ringLightVm.WarmColor.G:X2}{_ringLightVm.WarmColor.B:X2}";
-                Settings.Default.CoolColor = cool_col;
-                Settings.Default.BrightColor = bright_col;
-                Settings.Default.AmberColor = amber_col;
-                Settings.Default.WarmColor = warm_col;
+                Settings.Default.CoolColor = $"#{_ringLightVm.CoolColor.A:X2}{_ringLightVm.CoolColor.R:X2}{_ringLightVm.CoolColor.G:X2}{_ringLightVm.CoolColor.B:X2}";
+                Settings.Default.BrightColor = $"#{_ringLightVm.BrightColor.A:X2}{_ringLightVm.BrightColor.R:X2}{_ringLightVm.BrightColor.G:X2}{_ringLightVm.BrightColor.B:X2}";
+                Settings.Default.AmberColor = $"#{_ringLightVm.AmberColor.A:X2}{_ringLightVm.AmberColor.R:X2}{_ringLightVm.AmberColor.G:X2}{_ringLightVm.AmberColor.B:X2}";
+                Settings.Default.WarmColor = $"#{_ringLightVm.WarmColor.A:X2}{_ringLightVm.WarmColor.R:X2}{_ringLightVm.WarmColor.G:X2}{_ringLightVm.WarmColor.B:X2}";
             }
 
             // Save everything, even if Persist is off.
