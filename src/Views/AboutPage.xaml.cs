@@ -27,7 +27,7 @@ public partial class AboutPage : System.Windows.Controls.Page
     {
         System.Diagnostics.ProcessStartInfo psi = new ProcessStartInfo(e.Uri.ToString());
         psi.UseShellExecute = true;
-        Process.Start(psi)?.Dispose(); ;
+        Process.Start(psi)?.Dispose();
         e.Handled = true;
     }
 

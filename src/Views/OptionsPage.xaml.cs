@@ -1,7 +1,5 @@
-using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using BravoTra.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using RingLight.ViewModels;

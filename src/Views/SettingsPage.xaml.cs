@@ -1,8 +1,6 @@
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using BravoTra.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using ModernWpf.Controls;
