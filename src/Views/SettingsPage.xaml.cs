@@ -43,7 +43,7 @@ namespace RingLight.Views
                                  sender == LightThemeRadio ? ThemeChoice.Light : ThemeChoice.System;
         }
 
-        private void UpdateButton_Click(object sender, RoutedEventArgs e)
+        private void UpgradeButton_Click(object sender, RoutedEventArgs e)
         {
             var window = new ActivationWindow(App.Current.Licence, false) { Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
             if (window.ShowDialog() == true)
